@@ -104,14 +104,17 @@ public class Utils
 
     public static async Task<Byte[]> Download(string url)
     {
-        HttpClient httpClient = new(); 
+        using HttpClient httpClient = new(); 
         var httpClientHandler = httpClient.GetAsync(url); 
-        var httpResult = await httpClientHandler; 
+        using var httpResult = await httpClientHandler; 
         var stringResult = httpResult.ToString(); 
-        // Only responses of 400 and above are logged; their body is still read and returned below,
-        // not thrown.
+        // Responses of 400 and above are logged and thrown, so an error body is never returned as
+        // the document.
         if ((int)httpResult.StatusCode >= 400) 
+        {
             Console.WriteLine(stringResult);
+            throw new HttpRequestException(stringResult);
+        }
 
         return await httpResult.Content.ReadAsByteArrayAsync(); 
     } 

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
@@ -70,7 +71,7 @@ public class UtilsTests
 
         Assert.Equal("body of /doc.pdf", Encoding.UTF8.GetString(await Utils.Download(url + "doc.pdf")));
         Assert.Equal("", console.ToString());
-        Assert.Equal("body of /missing", Encoding.UTF8.GetString(await Utils.Download(url + "missing")));
+        await Assert.ThrowsAsync<HttpRequestException>(() => Utils.Download(url + "missing"));
         Assert.Contains("404", console.ToString());
     }
 }
