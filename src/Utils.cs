@@ -105,8 +105,7 @@ public class Utils
     public static async Task<Byte[]> Download(string url)
     {
         using HttpClient httpClient = new(); 
-        var httpClientHandler = httpClient.GetAsync(url); 
-        using var httpResult = await httpClientHandler; 
+        using var httpResult = await httpClient.GetAsync(url);
         var stringResult = httpResult.ToString(); 
         // Responses of 400 and above are logged and thrown, so an error body is never returned as
         // the document.
